@@ -92,16 +92,13 @@ namespace PwbArasFileClient
                                 string TableAndFileRelation = Args[LoopIndex];
                                 // Argument 9 is either "-" or "table/mainclass|relation". For
                                 // "A/B|C", the '|' split gives ["A/B", "C"] and the '/' split of
-                                // the whole string gives "A" as the main class. Without a
-                                // non-empty part after '|', index 1 is out of range and the
-                                // process fails here.
+                                // "A/B" gives "A" as the main class. Without a non-empty part
+                                // after '|', index 1 is out of range and the process fails here.
                                 String[] CadDesignTable_CadFileType = TableAndFileRelation.Split("|".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
                                 if (false == String.IsNullOrEmpty(CadDesignTable_CadFileType[0]))
                                 {
-                                    // This splits the whole argument, not just the part before
-                                    // '|', so it only works if '/' comes before '|'.
-                                    String[] CadDesignTableAndMainClass = TableAndFileRelation.Split("/".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                                    String[] CadDesignTableAndMainClass = CadDesignTable_CadFileType[0].Split("/".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
                                     FMethodCallState.CadDesignTableMainClass = CadDesignTableAndMainClass[0];
                                 }

@@ -45,6 +45,7 @@ public class FileClientTests : IDisposable
         Assert.Equal("assembly", File.ReadAllText(Path.Combine(FDir, "b.asm")));
         string FLog = File.ReadAllText(Path.Combine(FDir, "FileClientExe.log"));
         Assert.Contains("Action: 'Upload'", FLog);
+        Assert.Contains("CadDesignTableMainClass: 'Tab'", FLog);
         Assert.DoesNotContain("secret", FLog);
         Assert.Contains("Result: 0", File.ReadAllText(Path.Combine(FDir, "PwbClient.log")));
     }
