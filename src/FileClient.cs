@@ -25,9 +25,8 @@ namespace PwbArasFileClient
         {
             string logFilePath = string.Empty;
             // Argument 7 is checked for length before indexing, so a short argument list still
-            // reaches the count check below. bool.Parse accepts only "true" or "false" in any
-            // letter case and throws on anything else before any logging happens.
-            bool writeLogFileAllowed = Args.Length > 7 && bool.Parse(Args[7]);
+            // reaches the count check below. Only "true" in any letter case turns the log on.
+            bool writeLogFileAllowed = Args.Length > 7 && bool.TryParse(Args[7], out bool FLogSwitch) && FLogSwitch;
             if (writeLogFileAllowed)
                 logFilePath = Path.Combine(Args[1], "FileClientExe.log");
 
@@ -93,8 +92,13 @@ namespace PwbArasFileClient
                                 // Argument 9 is either "-" or "table/mainclass|relation". For
                                 // "A/B|C", the '|' split gives ["A/B", "C"] and the '/' split of
                                 // "A/B" gives "A" as the main class. Without a non-empty part
-                                // after '|', index 1 is out of range and the process fails here.
+                                // after '|', the call ends with an argument error.
                                 String[] CadDesignTable_CadFileType = TableAndFileRelation.Split("|".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                                if (CadDesignTable_CadFileType.Length < 2)
+                                {
+                                    LogFile.WriteLine("Error: Argument 9 '" + TableAndFileRelation + "' has no relation after '|' !", true);
+                                    return 1;
+                                }
 
                                 if (false == String.IsNullOrEmpty(CadDesignTable_CadFileType[0]))
                                 {
@@ -159,10 +163,11 @@ namespace PwbArasFileClient
                     {
                         FRet = FPwbClient.Execute(FMethodCallState, null);
                     }
-                    catch (Exception)
+                    catch (Exception Ex)
                     {
-                        // Any exception from the client becomes exit code -20, which keeps it
-                        // apart from the argument-count error (1).
+                        // Any exception from the client is logged and becomes exit code -20,
+                        // which keeps it apart from the argument errors (1).
+                        LogFile.WriteLine("Error: " + Ex.Message, true);
                         FRet = -20;
                     }
                 }
