@@ -146,7 +146,7 @@ namespace PwbArasFileClient
                     }
                 }
 
-                // Debug must be exactly "true" here (case-sensitive), unlike the bool.Parse used
+                // Debug must be exactly "true" here (case-sensitive), unlike the bool.TryParse used
                 // for the log switch. Setting PWB_FILECLIENT_DEBUG to "ON" forces debug logging
                 // into the work folder whatever argument 7 says.
                 FMethodCallState.LogDirectory = FMethodCallState.Debug == "true" ||
