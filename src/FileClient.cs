@@ -93,20 +93,20 @@ namespace PwbArasFileClient
                                 // "A/B|C", the '|' split gives ["A/B", "C"] and the '/' split of
                                 // "A/B" gives "A" as the main class. Without a non-empty part
                                 // after '|', the call ends with an argument error.
-                                String[] CadDesignTable_CadFileType = TableAndFileRelation.Split("|".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                                if (CadDesignTable_CadFileType.Length < 2)
+                                String[] CadDesignTableAndFileRelation = TableAndFileRelation.Split("|".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                                if (CadDesignTableAndFileRelation.Length < 2)
                                 {
                                     LogFile.WriteLine("Error: Argument 9 '" + TableAndFileRelation + "' has no relation after '|' !", true);
                                     return 1;
                                 }
 
-                                if (false == String.IsNullOrEmpty(CadDesignTable_CadFileType[0]))
+                                if (false == String.IsNullOrEmpty(CadDesignTableAndFileRelation[0]))
                                 {
-                                    String[] CadDesignTableAndMainClass = CadDesignTable_CadFileType[0].Split("/".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                                    String[] CadDesignTableAndMainClass = CadDesignTableAndFileRelation[0].Split("/".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
                                     FMethodCallState.CadDesignTableMainClass = CadDesignTableAndMainClass[0];
                                 }
-                                FMethodCallState.CadDesignTableFileRelation = CadDesignTable_CadFileType[1];
+                                FMethodCallState.CadDesignTableFileRelation = CadDesignTableAndFileRelation[1];
                             }
                             LogFile.WriteLine("CadDesignTableMainClass: '" + FMethodCallState.CadDesignTableMainClass + "'", true);
                             LogFile.WriteLine("CadDesignTableFileRelation: '" + FMethodCallState.CadDesignTableFileRelation + "'", true);
